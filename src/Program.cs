@@ -1,0 +1,180 @@
+using System;
+using System.Globalization;
+using System.Threading;
+using System.Windows.Forms;
+using ObriRa.DALNOLOR.Simpati.Driver.C3K.Properties;
+using ObriRa.DALNOLOR.Simpati.Driver.C3K.Setup;
+
+namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
+{
+    /// <summary>
+    /// Entry point. It parses options, then runs exactly one of three modes: setup window,
+    /// automatic scan, or main monitoring window. Setup takes priority over scan.
+    /// </summary>
+    internal static class Program
+    {
+        /// <summary>Der Haupteinstiegspunkt für die Anwendung.</summary>
+        [STAThread]
+        private static int Main(string[] args)
+        {
+            // This is the default address list file when no -AddressList# option is given.
+            var fileName = "simc3k.a01";
+            var setup = false;
+            var scan = false;
+            var autoProgram = false;
+            var simMinNumber = 1;
+            var model = string.Empty;
+            // This is the default for simLastWrite. A positional "#" argument overrides it.
+            ushort simLastWrite = 0x0800;
+            var offlineMode = false;
+            var waitForStartSignalFromSimpati = false;
+            var connectToControlNet = false;
+            var disableNumericPolling = false;
+            string createCnSim = string.Empty, searchCnSimName = string.Empty, cnSortSimName = string.Empty;
+            
+            //Mit EnableVisualStyles kann man einstellen, dass auf einem Betriebssystem das
+            //eine eigene Formdarstellung hat (z.B. XP) die .Net-Formdarstellung benutzt wird.
+            //SetCompatibleTextRenderingDefault: false, bei TextRenderer
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            try
+            {
+
+                // Every argument is checked against each independent if-chain below, so one
+                // argument can match several prefixes. For example, "-INPM" also starts with
+                // neither "-O" nor "#" and falls through to them.
+                if (args.Length != 0)
+                {
+                    foreach (var argument in args)
+                    {
+                        var arg = argument.Trim();
+
+                        if (arg.StartsWith("-IS"))
+                        {
+                            waitForStartSignalFromSimpati = true;
+                        }
+
+                        if (arg.StartsWith("-CCN"))
+                        {
+                            connectToControlNet = true;
+                        }
+
+                        // Because of the else-if chain, "-AddressList" and "-setup" are only
+                        // tested when the argument does not start with "-INPM".
+                        if (arg.StartsWith("-INPM"))
+                        {
+                            disableNumericPolling = true;
+                        }
+                        else if (arg.StartsWith("-AddressList"))
+                        {
+                            fileName = arg.Replace("-AddressList#", "");
+                        }
+                        else if (arg.StartsWith("-setup"))
+                        {
+                            setup = true;
+                        }
+
+                        if (arg.StartsWith("-O"))
+                        {
+                            offlineMode = true;
+                        }
+                        else if (arg.StartsWith("#"))
+                        {
+                            // Splitting "#a#b#c#d" yields an empty first element, so the split
+                            // gives 5 parts for 4 values and 8 parts for 7 values. Index 0 is
+                            // always ignored.
+                            var argSplit = arg.Split('#');
+
+                            if (argSplit.Length == 5 || argSplit.Length == 8) //Simp/chn im HMI-Programm wollen nur 5 Params uebergeben
+                            {
+                                try
+                                {
+                                    simMinNumber = Convert.ToInt32(argSplit[1]);
+                                    model = argSplit[2];
+                                    simLastWrite = Convert.ToUInt16(argSplit[3]);
+                                    // Offline mode is also switched on when the fourth value
+                                    // contains either flag text.
+                                    if (argSplit[4].Contains("PFI=TRUE") || argSplit[4].Contains("O=TRUE")) offlineMode = true;
+                                    scan = true;
+                                    // The three extra values in the 8-part form switch scanning to
+                                    // the automatic-program constructor.
+                                    if (argSplit.Length == 8)
+                                    {
+                                        createCnSim = argSplit[5];
+                                        searchCnSimName = argSplit[6];
+                                        cnSortSimName = argSplit[7];
+                                        autoProgram = true;
+                                    }
+                                }
+                                catch (Exception)
+                                {
+                                    Application.Exit();
+                                    MessageBox.Show(Resources.MSG_ArgumentsException + Resources.NewLine + Resources.NewLine + Resources.NewLine + Resources.MSG_PossibleArguments, Resources.MSG_Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    return -1;
+                                }
+                            }
+                            else
+                            {
+                                MessageBox.Show(Resources.MSG_ArgumentsException + Resources.NewLine + Resources.NewLine + Resources.NewLine + Resources.MSG_PossibleArguments, Resources.MSG_Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                return -1;
+                            }
+                        }
+                        else if (arg.StartsWith("/?") || arg.StartsWith("-?"))
+                        {
+                            MessageBox.Show( Resources.MSG_PossibleArguments, Resources.MSG_Information, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            return -1;
+                        }
+
+                        // The culture name is taken from the untrimmed argument after its first 6
+                        // characters, for example "-lang=de". An unknown culture throws and ends
+                        // in the generic error box. Any other argument resets the UI culture, so a
+                        // later argument overrides an earlier -lang.
+                        if (arg.StartsWith("-lang"))
+                        {
+                            var culture = new CultureInfo(argument.Remove(0, 6));
+                            Thread.CurrentThread.CurrentUICulture = culture;
+                            // A neutral culture such as "de" can set only the UI culture, because
+                            // formatting needs a specific culture.
+                            if (!culture.IsNeutralCulture)
+                            {
+                                Thread.CurrentThread.CurrentCulture = culture;
+                            }
+                        }
+                        else
+                        {
+                            Thread.CurrentThread.CurrentUICulture = CultureInfo.CurrentCulture;
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(Resources.MSG_Exception + Resources.Combination + ex.Message + Resources.NewLine + Resources.NewLine + Resources.MSG_PossibleArguments, Resources.MSG_Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return -1;
+            }
+        
+
+            // Both window modes leave the exit code at 1. Only the scan mode takes its code from
+            // SimSetupC3K.
+            var exitCode = 1;
+            if (setup)
+            {
+                Application.Run(new FormSimSetupC3K(fileName, offlineMode));
+            }
+            else if (scan)
+            {
+                // The sixth argument is true exactly when createCnSim is empty.
+                var simpac = autoProgram ? new SimSetupC3K(fileName, simMinNumber, model, simLastWrite, offlineMode, createCnSim.Equals(string.Empty), createCnSim, searchCnSimName, cnSortSimName) : new SimSetupC3K(fileName, simMinNumber, model, simLastWrite, offlineMode);
+                simpac.StartScan();
+                exitCode = simpac.ExitCode;
+            }
+            else
+            {
+                Application.Run(new FormSimC3K(fileName, waitForStartSignalFromSimpati, connectToControlNet, disableNumericPolling));
+            }
+
+            Environment.ExitCode = exitCode;
+            return exitCode;
+        }
+    }
+}

@@ -1,0 +1,55 @@
+namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
+{
+    /// <summary>
+    /// Result of an operation; Message stays null when only the success flag is given.
+    /// </summary>
+    public class Return
+    {
+        public Return(bool bSuccessful)
+        {
+            Successful = bSuccessful;
+        }
+
+        public Return(bool bSuccessful, string sMessage)
+        {
+            Successful = bSuccessful;
+            Message = sMessage;
+        }
+
+        public bool Successful
+        {
+            get;
+            private set;
+        }
+
+        public string Message
+        {
+            get;
+            private set;
+        }
+    }
+
+    /// <summary>
+    /// Adds a data payload to the result; Message stays null with the two-argument constructor.
+    /// </summary>
+    public class Return<TYpeValue> : Return
+    {
+        public Return(bool bSuccessful, TYpeValue vtData)
+            : base(bSuccessful)
+        {
+            Data = vtData;
+        }
+
+        public Return(bool bSuccessful, string sMessage, TYpeValue vtData)
+            : base(bSuccessful, sMessage)
+        {
+            Data = vtData;
+        }
+
+        public TYpeValue Data
+        {
+            get;
+            private set;
+        }
+    }
+}
