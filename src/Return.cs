@@ -30,10 +30,16 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
     }
 
     /// <summary>
-    /// Adds a data payload to the result; Message stays null with the two-argument constructor.
+    /// Adds a data payload to the result; Message stays null with the (success, data) constructor,
+    /// and Data stays default with the (success, message) one.
     /// </summary>
     public class Return<TYpeValue> : Return
     {
+        public Return(bool bSuccessful, string sMessage)
+            : base(bSuccessful, sMessage)
+        {
+        }
+
         public Return(bool bSuccessful, TYpeValue vtData)
             : base(bSuccessful)
         {

@@ -2,8 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using SimPac;
+using static ObriRa.DALNOLOR.Simpati.Driver.C3K.SimPac;
 using ObriRa.DALNOLOR.Lib.SimpacInteractions;
+using ObriRa.DALNOLOR.Lib.SimpacInteractions.FileTransfer;
 using ObriRa.DALNOLOR.Simpati.Driver.C3K.Properties;
 using ObriRa.DALNOLOR.Simpati.Lib;
 using ObriRa.DALNOLOR.Simpati.Lib.Globals.Logging;
@@ -320,10 +321,10 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                             if (directory.ContainsKey(string.Format("P{0:000}.txt", i)))
                             {
                                 // A program that appears as P###.txt takes its type from column 4
-                                // of the old list. Without an old entry it falls back to Ascii.
+                                // of the old list. Without an old entry it falls back to TextNormal.
                                 // Enum.Parse throws on an unknown type name, and that aborts the
                                 // whole rebuild through the outer catch.
-                                _programTypeList[i - 1] = stExistingPrograms.ContainsKey(i) ? (AutoProgTypes)Enum.Parse(typeof(AutoProgTypes), stExistingPrograms.Values[stExistingPrograms.IndexOfKey(i)][2]) : AutoProgTypes.Ascii;
+                                _programTypeList[i - 1] = stExistingPrograms.ContainsKey(i) ? (AutoProgTypes)Enum.Parse(typeof(AutoProgTypes), stExistingPrograms.Values[stExistingPrograms.IndexOfKey(i)][2]) : AutoProgTypes.TextNormal;
 
                                 _chamber.SetZpgPrgUsed(i, true);
                                 _chamber.SetZpgPrgListName(i,  stExistingPrograms.ContainsKey(i) ? stExistingPrograms.Values[stExistingPrograms.IndexOfKey(i)][0] : string.Format("P{0:000}", i));

@@ -7,6 +7,7 @@ using ObriRa.DALNOLOR.Lib.SimpacInteractions;
 using ObriRa.DALNOLOR.Simpati.Driver.C3K.Properties;
 using ObriRa.DALNOLOR.Simpati.Lib.Globals;
 using ObriRa.DALNOLOR.Simpati.Lib.Globals.Logging;
+using Logging = ObriRa.DALNOLOR.Simpati.Lib.Globals.Logging;
 
 namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 {

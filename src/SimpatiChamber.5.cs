@@ -11,7 +11,7 @@ using ObriRa.DALNOLOR.Lib.SimpacInteractions;
 using ObriRa.DALNOLOR.Lib.SimpacInteractions.Rts;
 using ObriRa.DALNOLOR.Simpati.Driver.C3K.Properties;
 using ObriRa.DALNOLOR.Simpati.Lib.Globals.Logging;
-using ObriRa.DALNOLOR.Simpati.Lib.HeaderPanelControl;
+using ObriRa.DALNOLOR.Simpati.Lib.HeaderPanel;
 using System.Collections.Generic;
 using System.Linq;
 
