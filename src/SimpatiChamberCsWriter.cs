@@ -719,9 +719,9 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 
                             if (!_mvId1001List[anID].Typ.Equals((HmiVariableTypeName) (-1)))
                             {
-                                // The WRITE command carries only the value text, formatted from
-                                // the double with the current culture.
-                                var returnV = SimPacInteraction.Rts.SendCommand(string.Format("WRITE {0}", value),
+                                // The WRITE command carries the variable's name and the value text,
+                                // formatted from the double with the current culture.
+                                var returnV = SimPacInteraction.Rts.SendCommand(string.Format("WRITE {0} {1}", aLName, value),
                                     out ret);
                                 if (returnV.Successful)
                                 {
