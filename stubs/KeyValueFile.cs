@@ -1,7 +1,7 @@
 // Stand-in infrastructure, not part of SimC3K: the `key=value` text files through which the
 // Simpati and Simpac stand-ins keep their state, so that a person can read and edit them while
-// the driver runs. Edits made outside are taken up within a quarter second; values set here are
-// written at once, in the file's own line order.
+// the driver runs. Edits made outside are taken up within a quarter second, and before each
+// write; values set here are written at once, in the file's own line order.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -61,12 +61,17 @@ namespace StandIn
             {
                 lock (this)
                 {
+                    _lastCheck = DateTime.MinValue;
                     Refresh();
                     if (_values.TryGetValue(key, out var old) && old == value) return;
                     if (old == null) _keys.Add(key);
                     _values[key] = value;
+                    // Written aside and then put in place, so that no reader sees half a file.
+                    var written = _path + ".tmp";
                     Directory.CreateDirectory(Path.GetDirectoryName(_path));
-                    File.WriteAllLines(_path, _keys.Select(k => k + "=" + _values[k]));
+                    File.WriteAllLines(written, _keys.Select(k => k + "=" + _values[k]));
+                    if (File.Exists(_path)) File.Replace(written, _path, null);
+                    else File.Move(written, _path);
                     Remember(new FileInfo(_path));
                 }
             }

@@ -15,37 +15,39 @@ namespace ObriRa.Pos.Shm.Wrapper
 {
     public class Installation
     {
-        private static KeyValueFile File => KeyValueFile.Of(SimpatiSys.InitPath + "installation");
+        private static KeyValueFile Settings => KeyValueFile.Of(SimpatiSys.InitPath + "installation");
 
         /// <summary>'1' at position NN-1 for every chamber NN that Simpati has configured.</summary>
         public string GetAnlagenNutzung()
         {
             return new string(Enumerable.Range(1, 99)
-                .Select(i => System.IO.File.Exists(KeyValueFile.HostPath(SimpatiSys.InitPath + $"simpati.c{i:00}")) ? '1' : '0')
+                .Select(i => File.Exists(KeyValueFile.HostPath(SimpatiSys.InitPath + $"simpati.c{i:00}")) ? '1' : '0')
                 .ToArray());
         }
 
         public int getAllPass()
         {
-            return int.TryParse(File["AllPass"], out var value) ? value : 0;
+            return int.TryParse(Settings["AllPass"], out var value) ? value : 0;
         }
 
         public int getExitMode()
         {
-            return int.TryParse(File["ExitMode"], out var value) ? value : 0;
+            return int.TryParse(Settings["ExitMode"], out var value) ? value : 0;
         }
     }
 
     public class Chamber
     {
         private static readonly object FileLock = new object();
-        private readonly ushort _index;
         private readonly KeyValueFile _values;
+        private readonly string _queue;
+        private readonly string _report;
 
         public Chamber(ushort index)
         {
-            _index = index;
             _values = KeyValueFile.Of(SimpatiSys.InitPath + $"simpati.c{index:00}");
+            _queue = KeyValueFile.HostPath(SimpatiSys.InitPath + $"queue.c{index:00}");
+            _report = KeyValueFile.HostPath(SimpatiSys.InitPath + $"report.c{index:00}");
         }
 
         #region values
@@ -313,13 +315,12 @@ namespace ObriRa.Pos.Shm.Wrapper
         /// <summary>Takes Simpati's oldest request; "-" when there is none.</summary>
         public string ReadQueueString()
         {
-            var path = KeyValueFile.HostPath(SimpatiSys.InitPath + $"queue.c{_index:00}");
             lock (FileLock)
             {
-                if (!System.IO.File.Exists(path)) return "-";
-                var lines = System.IO.File.ReadAllLines(path).Where(l => l.Trim().Length > 0).ToList();
+                if (!File.Exists(_queue)) return "-";
+                var lines = File.ReadAllLines(_queue).Where(l => l.Trim().Length > 0).ToList();
                 if (lines.Count == 0) return "-";
-                System.IO.File.WriteAllLines(path, lines.Skip(1));
+                File.WriteAllLines(_queue, lines.Skip(1));
                 return lines[0].Trim();
             }
         }
@@ -331,11 +332,10 @@ namespace ObriRa.Pos.Shm.Wrapper
 
         public void WriteReportEntry(string text, int kind)
         {
-            var path = KeyValueFile.HostPath(SimpatiSys.InitPath + $"report.c{_index:00}");
             var line = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss};{kind};{text.Replace("\r", string.Empty).Replace('\n', ' ')}";
             lock (FileLock)
             {
-                System.IO.File.AppendAllText(path, line + Environment.NewLine);
+                File.AppendAllText(_report, line + Environment.NewLine);
             }
         }
 
