@@ -233,7 +233,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                             // The fifth field is optional. Files written without it pass null.
                             string addvarsFile = token.Length > 4 ? token[4] : null;
                             //Pruefen ob der SimpatiChamber erstellt werden kann
-                            var simpatiChamber = setupMode ? new SimpatiChamber(token[0], (Convert.ToUInt16(token[1])), token[2], (Convert.ToUInt16(token[3]))) :
+                            var simpatiChamber = setupMode ? new SimpatiChamber(token[0], (Convert.ToUInt16(token[1])), token[2], (Convert.ToUInt16(token[3])), addvarsFile) :
                                 new SimpatiChamber(counter, token[0], (Convert.ToUInt16(token[1])), token[2], (Convert.ToUInt16(token[3])), addvarsFile, _ignoreSerial, _ignoreNumberOfProfilesAndMessages, _setSerialToChamberName);
 
                             // Only chambers reporting that they are configured are kept. The

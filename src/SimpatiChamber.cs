@@ -196,11 +196,13 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
         /// <summary>
         /// Lightweight constructor: it assumes SIMPAC, creates no chamber, no mutexes and no
         /// folders, so IpAddressOrHostname, Port and SerialNumberSimpati fall back to the
-        /// configured values.
+        /// configured values. The addvars file name is kept so that the address list is written
+        /// back with it.
         /// </summary>
-        public SimpatiChamber(string ipAddressOrHostname, ushort port, string serialNumber, ushort simpatiIndex)
+        public SimpatiChamber(string ipAddressOrHostname, ushort port, string serialNumber, ushort simpatiIndex, string addVarFileName = null)
         {
             IsConfiguredAsSimpacInSimpati = true;
+            AddvarsFileName = addVarFileName;
             _ipAddressOrHostnameConfiguration = ipAddressOrHostname;
             _portConfiguration = port;
             _serialNumberConfiguration = serialNumber;
