@@ -6,8 +6,8 @@ using ObriRa.DALNOLOR.Simpati.Driver.C3K.Properties;
 namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 {
     /// <summary>
-    /// Text box for an IPv4 address: it takes digits and dots only, shows its tool tip, and rejects
-    /// a part outside 0-255 (or a fifth part) by keeping the last accepted text.
+    /// Text box for an IPv4 address: it shows its tool tip, and rejects a part that is not a number
+    /// from 0 to 255 (or a fifth part) by keeping the last accepted text.
     /// </summary>
     public class IpTextBox : TextBox
     {
@@ -18,15 +18,6 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
         {
             get => _toolTip.GetToolTip(this);
             set => _toolTip.SetToolTip(this, value);
-        }
-
-        protected override void OnKeyPress(KeyPressEventArgs e)
-        {
-            if (!char.IsControl(e.KeyChar) && !char.IsDigit(e.KeyChar) && e.KeyChar != '.')
-            {
-                e.Handled = true;
-            }
-            base.OnKeyPress(e);
         }
 
         protected override void OnTextChanged(EventArgs e)
