@@ -45,11 +45,12 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 
             NumRestarts++;
             LastCommunicationRestart = DateTime.UtcNow;
-            var reason = LastSuccessfulCommunication == default(DateTime)
-                ? Resources.MSG_NoCommunicationSinceSimC3kStart
-                : Resources.MSG_SimpacLost + Resources.Colon + LastSuccessfulCommunication.ToString("dd.MM.yyyy HH:mm:ss");
-            SetComment(Resources.MSG_CommunicationStart_Restart + Resources.Combination + reason);
-            _chamber.WriteReportEntry(Resources.MSG_CommunicationStart_Restart + Resources.Combination + reason, 0);
+            var restart = Resources.MSG_CommunicationStart_Restart + Resources.Combination +
+                          (LastSuccessfulCommunication == default(DateTime)
+                              ? Resources.MSG_NoCommunicationSinceSimC3kStart
+                              : Resources.MSG_SimpacLost + Resources.Colon + LastSuccessfulCommunication.ToString("dd.MM.yyyy HH:mm:ss"));
+            SetComment(restart);
+            _chamber.WriteReportEntry(restart, 0);
 
             ExitDone = false;
             StartCommunication();

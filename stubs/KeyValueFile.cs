@@ -1,5 +1,6 @@
-// Stand-in infrastructure, not part of SimC3K: the `key=value` text files through which the
-// Simpati and Simpac stand-ins keep their state, so that a person can read and edit them while
+// Stand-in infrastructure, not part of SimC3K: the folder settings (SIMPATI_HOME, SIMPAC_DEVICES)
+// and the `key=value` text files through which the Simpati and Simpac stand-ins keep their
+// state, so that a person can read and edit them while
 // the driver runs. Edits made outside are taken up within a quarter second, and before each
 // write; values set here are written at once, in the file's own line order.
 using System;
@@ -40,6 +41,13 @@ namespace StandIn
             }
         }
 
+        /// <summary>The folder that a stand-in's setting names, by default the working folder.</summary>
+        public static string SettingFolder(string setting)
+        {
+            var folder = Environment.GetEnvironmentVariable(setting);
+            return Path.GetFullPath(string.IsNullOrEmpty(folder) ? Environment.CurrentDirectory : folder);
+        }
+
         /// <summary>The host program writes its paths the Windows way.</summary>
         public static string HostPath(string path)
         {
@@ -61,9 +69,11 @@ namespace StandIn
             {
                 lock (this)
                 {
-                    _lastCheck = DateTime.MinValue;
                     Refresh();
                     if (_values.TryGetValue(key, out var old) && old == value) return;
+                    _lastCheck = DateTime.MinValue;
+                    Refresh();
+                    if (_values.TryGetValue(key, out old) && old == value) return;
                     if (old == null) _keys.Add(key);
                     _values[key] = value;
                     // Written aside and then put in place, so that no reader sees half a file.

@@ -12,8 +12,7 @@ internal static class Program
 {
     private static int Main(string[] args)
     {
-        var devices = Environment.GetEnvironmentVariable("SIMPAC_DEVICES");
-        var device = args.Length < 4 ? null : Path.Combine(Path.GetFullPath(string.IsNullOrEmpty(devices) ? Environment.CurrentDirectory : devices), args[0]);
+        var device = args.Length < 4 ? null : Path.Combine(KeyValueFile.SettingFolder("SIMPAC_DEVICES"), args[0]);
         if (device == null || !Directory.Exists(device)) return -1;
         if (!int.TryParse(args[2], out var index) || index < 1 || index > 99) return -2;
         var fileName = Path.Combine(KeyValueFile.HostPath(args[3]), $"simpati.c{index:00}");

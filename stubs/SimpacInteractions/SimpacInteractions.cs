@@ -5,6 +5,7 @@
 using System;
 using System.IO;
 using ObriRa.DALNOLOR.Simpati.Driver.C3K;
+using StandIn;
 
 namespace ObriRa.DALNOLOR.Lib.SimpacInteractions
 {
@@ -37,8 +38,7 @@ namespace ObriRa.DALNOLOR.Lib.SimpacInteractions
 
         public Return Connect(string host, ConnectCommands commands, string userName, string password)
         {
-            var devices = Environment.GetEnvironmentVariable("SIMPAC_DEVICES");
-            var device = Path.Combine(Path.GetFullPath(string.IsNullOrEmpty(devices) ? Environment.CurrentDirectory : devices), host);
+            var device = Path.Combine(KeyValueFile.SettingFolder("SIMPAC_DEVICES"), host);
             if (!Directory.Exists(device))
             {
                 return new Return(false, $"Connect {commands} to {host}: no controller answers");

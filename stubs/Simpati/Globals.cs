@@ -3,19 +3,13 @@
 // and the logger, which writes each line with its time and level to standard output.
 using System;
 using System.IO;
+using StandIn;
 
 namespace ObriRa.DALNOLOR.Simpati.Lib.Globals
 {
     public static class SimpatiSys
     {
-        private static string Home
-        {
-            get
-            {
-                var home = Environment.GetEnvironmentVariable("SIMPATI_HOME");
-                return Path.GetFullPath(string.IsNullOrEmpty(home) ? Environment.CurrentDirectory : home);
-            }
-        }
+        private static string Home => KeyValueFile.SettingFolder("SIMPATI_HOME");
 
         public static string SystemPath => Path.Combine(Home, "SYS") + "\\";
 
