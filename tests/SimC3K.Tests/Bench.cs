@@ -91,6 +91,22 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
 
         public static T OnWindow<T>(Control control, Func<T> read) => (T)control.Invoke(read);
 
+        /// <summary>
+        /// Changes Simpati's values while the driver runs, through the stand-in's own file, so
+        /// that an edit cannot land on a file that the driver is just replacing.
+        /// </summary>
+        public void SetValues(int index, params string[] values) => Set(InitFile($"simpati.c{index:00}"), values);
+
+        public void SetVariables(string host, params string[] variables) => Set(Path.Combine(Devices, host, "variables"), variables);
+
+        private static void Set(string file, string[] lines)
+        {
+            foreach (var line in lines)
+            {
+                StandIn.KeyValueFile.Of(file)[line.Substring(0, line.IndexOf('='))] = line.Substring(line.IndexOf('=') + 1);
+            }
+        }
+
         public string Variable(string host, string name) => Read(Path.Combine(Devices, host, "variables"), name);
 
         public string Value(int index, string key) => Read(InitFile($"simpati.c{index:00}"), key);

@@ -134,7 +134,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 bench.StartOnline();
                 Bench.WaitFor(() => File.Exists(bench.InitFile("proginfo.c01")), "proginfo downloaded");
 
-                File.AppendAllText(bench.InitFile("simpati.c01"), "ZpgPrgDownName=Warmup.txt\nZpgDownPrgNumber=3\nZpgPrgMode=2\n");
+                bench.SetValues(1, "ZpgPrgDownName=Warmup.txt", "ZpgDownPrgNumber=3", "ZpgPrgMode=2");
                 Bench.WaitFor(() => bench.Value(1, "ZpgPrgMode") == "0", "transfer to the controller");
 
                 Assert.Equal("Profile=Standard\n\n1;00:10:00;25\n", File.ReadAllText(bench.DeviceFile("127.0.0.1", "pac3000/SimProg/P003.b01")));
@@ -143,7 +143,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 Assert.Contains("003,Warmup,", File.ReadAllText(bench.DeviceFile("127.0.0.1", "pac3000/SimProg/proglist.l01")));
                 Assert.Contains("Transfer program to control:Warmup", bench.Report(1));
 
-                File.AppendAllText(bench.InitFile("simpati.c01"), "ZpgPrgDownName=Back\nZpgPrgMode=4\n");
+                bench.SetValues(1, "ZpgPrgDownName=Back", "ZpgPrgMode=4");
                 Bench.WaitFor(() => bench.Value(1, "ZpgPrgMode") == "0", "transfer from the controller");
 
                 Assert.Contains("1;00:10:00;25", File.ReadAllText(Path.Combine(bench.Home, "SIMPROG", "Back.txt")));
@@ -161,7 +161,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 bench.Device("127.0.0.1", "800-001");
                 bench.StartOnline();
 
-                File.AppendAllText(bench.InitFile("simpati.c01"), "ZpgPrgMode=8\n");
+                bench.SetValues(1, "ZpgPrgMode=8");
                 Bench.WaitFor(() => bench.Value(1, "ZpgPrgMode") == "0", "auto start");
 
                 Assert.Equal("3", bench.Variable("127.0.0.1", "HMI.Prog.ProfileNo"));
@@ -170,8 +170,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 Assert.Equal(1, int.Parse(bench.Variable("127.0.0.1", "HMI.Prog.Control")) & 1);
                 Assert.Contains("Auto start:Warmup,Advance time00:01:30", bench.Report(1));
 
-                File.AppendAllText(Path.Combine(bench.Devices, "127.0.0.1", "variables"),
-                    "HMI.Prog.Status=16#00000001\nHMI.Prog.ProfileName=Warmup\nHMI.Prog.Segment=4\nHMI.Prog.StartTime=2026-6-6-13-47-23\n");
+                bench.SetVariables("127.0.0.1", "HMI.Prog.Status=16#00000001", "HMI.Prog.ProfileName=Warmup", "HMI.Prog.Segment=4", "HMI.Prog.StartTime=2026-6-6-13-47-23");
                 Bench.WaitFor(() => bench.Value(1, "ZpgPrgActLine[0]") == "4", "running program read");
 
                 Assert.Equal(4, int.Parse(bench.Value(1, "OperatingMode")) & 4);
@@ -258,7 +257,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 Bench.WaitFor(() => bench.Variable("127.0.0.1", "HMI.LT.RefTemp") == "2", "reference temperature", 30);
                 Assert.Equal("FALSE", bench.Variable("127.0.0.1", "HMI.LT.Set_Auto_Adj"));
 
-                File.AppendAllText(Path.Combine(bench.Devices, "127.0.0.1", "variables"), "HMI.DO[1].FeedBack=TRUE\n");
+                bench.SetVariables("127.0.0.1", "HMI.DO[1].FeedBack=TRUE");
                 Bench.WaitFor(() => bench.Variable("127.0.0.1", "HMI.LT.Set_Auto_Adj") == "TRUE", "adjustment on the rising edge", 30);
                 Assert.Equal("3.8", bench.Variable("127.0.0.1", "HMI.LT.RefTemp"));
             }
