@@ -50,7 +50,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                     "RefSrc_LastCal=15.03.2024", "DoorLocked=TRUE", "P_PFMode=0");
 
                 var chamber = bench.StartOnline();
-                Bench.WaitFor(() => bench.Value(1, "Counter[1].AlarmMax") == "5000", "status read");
+                Bench.WaitFor(() => bench.Value(1, "Error[1].Status") == "True", "status read, messages last");
 
                 Assert.Equal("23.5", bench.Value(1, "Controller[1].ActualValue"));
                 Assert.Equal("25", bench.Value(1, "Controller[1].SetpointValue"));
@@ -75,7 +75,8 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 Assert.Contains("Extern mode", bench.Report(1));
                 Assert.Equal("2", bench.Variable("127.0.0.1", "P_PFMode"));
                 Assert.Equal("30", bench.Variable("127.0.0.1", "P_PFTime"));
-                Assert.Equal("TRUE", bench.Variable("127.0.0.1", "HMI.ChbMode.SimDrvAlive").ToUpper());
+                var alive = bench.Variable("127.0.0.1", "HMI.ChbMode.SimDrvAlive");
+                Bench.WaitFor(() => bench.Variable("127.0.0.1", "HMI.ChbMode.SimDrvAlive") != alive, "watchdog toggled");
             }
         }
 
@@ -88,7 +89,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 bench.Device("127.0.0.1", "800-001", "HMI.ChbMode.EnWriteAcs=16#00000000", "P_PFMode=2", "P_PFTime=45", "P_PFToleranceVal=1.5");
 
                 bench.StartOnline();
-                Bench.WaitFor(() => bench.Value(1, "PowerFailureTime") == "45", "power-fail time read");
+                Bench.WaitFor(() => bench.Value(1, "PowerFailureTime") == "45" && bench.Value(1, "PowerFailureDelta") != "2.5", "power-fail settings read");
 
                 Assert.Equal("1.5", bench.Value(1, "PowerFailureDelta"));
                 Assert.Equal(0x8000, int.Parse(bench.Value(1, "OperatingMode")) & 0x8000);
@@ -171,10 +172,11 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 Assert.Contains("Auto start:Warmup,Advance time00:01:30", bench.Report(1));
 
                 bench.SetVariables("127.0.0.1", "HMI.Prog.Status=16#00000001", "HMI.Prog.ProfileName=Warmup", "HMI.Prog.Segment=4", "HMI.Prog.StartTime=2026-6-6-13-47-23");
-                Bench.WaitFor(() => bench.Value(1, "ZpgPrgActLine[0]") == "4", "running program read");
+                var started = ((uint)(new DateTime(2026, 6, 6, 13, 47, 23).ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString();
+                Bench.WaitFor(() => bench.Value(1, "ZpgTimeStart") == started, "running program read, start time last");
 
+                Assert.Equal("4", bench.Value(1, "ZpgPrgActLine[0]"));
                 Assert.Equal(4, int.Parse(bench.Value(1, "OperatingMode")) & 4);
-                Assert.NotEqual("0", bench.Value(1, "ZpgTimeStart"));
             }
         }
 
@@ -254,8 +256,8 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
 
                 Bench.WaitFor(() => bench.Variable("127.0.0.1", "HMI.LT.MV_AV[1]") == "20", "temperature written");
                 Assert.Equal("1234", bench.Value(1, "DigitalOutput[2].Id"));
-                Bench.WaitFor(() => bench.Variable("127.0.0.1", "HMI.LT.RefTemp") == "2", "reference temperature", 30);
-                Assert.Equal("FALSE", bench.Variable("127.0.0.1", "HMI.LT.Set_Auto_Adj"));
+                Bench.WaitFor(() => bench.Variable("127.0.0.1", "HMI.LT.Set_Auto_Adj") == "FALSE", "first interval, adjustment last", 30);
+                Assert.Equal("2", bench.Variable("127.0.0.1", "HMI.LT.RefTemp"));
 
                 bench.SetVariables("127.0.0.1", "HMI.DO[1].FeedBack=TRUE");
                 Bench.WaitFor(() => bench.Variable("127.0.0.1", "HMI.LT.Set_Auto_Adj") == "TRUE", "adjustment on the rising edge", 30);
@@ -313,8 +315,8 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
 
                 var chamber = bench.Start(ignoreSerial: ignoreSerial);
 
-                Bench.WaitFor(() => chamber.CommunicationMode == expected, expected.ToString());
-                Assert.Contains(ignoreSerial ? "WarningCheck of serial number was disabled800-999 | 800-001" : "An invalid serial number was entered.800-999", bench.Report(1));
+                var report = ignoreSerial ? "WarningCheck of serial number was disabled800-999 | 800-001" : "An invalid serial number was entered.800-999";
+                Bench.WaitFor(() => chamber.CommunicationMode == expected && bench.Report(1).Contains(report), expected + ", reported");
                 if (!ignoreSerial) Assert.Contains("Communication with chamber was disabled", chamber.GetComment());
             }
         }
@@ -332,7 +334,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
 
                 var chamber = bench.Start(ignoreCounts: ignoreCounts);
 
-                Bench.WaitFor(() => chamber.CommunicationMode == expected, expected.ToString());
+                Bench.WaitFor(() => chamber.CommunicationMode == expected && (ignoreCounts || bench.Report(1).Contains("does not match")), expected + ", reported");
                 Assert.Equal(!ignoreCounts, bench.Report(1).Contains("number of profiles and messages does not match"));
             }
         }
@@ -368,7 +370,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
 
                 var chamber = bench.Start();
 
-                Bench.WaitFor(() => chamber.CommunicationMode == expected, expected.ToString());
+                Bench.WaitFor(() => chamber.CommunicationMode == expected && (expected != Modes.Disabled || chamber.GetComment().Contains("Stop!")), expected + ", commented");
                 var master = File.ReadAllText(bench.DeviceFile("127.0.0.1", "pac3000/SimpatiMaster"));
                 if (expected == Modes.Disabled)
                 {

@@ -29,7 +29,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 var exit = Bench.RunMain("-AddressList#other.a01", "-IS", "-INPM");
                 var form = Bench.OpenForm<FormSimC3K>();
                 var grid = (DataGridView)Bench.Field(form, "gvChambers");
-                Bench.WaitFor(() => Cell(grid, 0, 0) == "Active", "row active", 30);
+                Bench.WaitFor(() => Cell(grid, 0, 0) == "Active" && Cell(grid, 0, 6) != "---", "row active with its CPU load", 30);
 
                 Assert.EndsWith("other.a01OnIgnore serial/Ignore number of profiles and messagesTo", Bench.OnWindow(form, () => form.Text));
                 Assert.Equal(new[] { "1", "Chamber A", "800-001", "127.0.0.1", "2048", "12.5" },
