@@ -149,7 +149,8 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 
         /// <summary>
         /// Only a user close is turned into hide-to-tray. Other close reasons, such as
-        /// Application.Exit or a Windows shutdown, still close the form.
+        /// Application.Exit or a Windows shutdown, still close the form; they also remove the tray
+        /// icon here, on the window's thread, rather than leave it to the finalizer.
         /// </summary>
         private void FormSimC3K_FormClosing(object sender, FormClosingEventArgs e)
         {
@@ -163,6 +164,10 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                 Visible = _visible;
                 tsmiShow.Enabled = !_visible;
                 tsmiHide.Enabled = _visible;
+            }
+            else
+            {
+                niSimC3k.Dispose();
             }
         }
 

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
@@ -54,14 +55,24 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
             using (var bench = new Bench())
             {
                 File.WriteAllText(bench.InitFile("simc3k.a01"), string.Empty);
+                // A tray on the display, so that the window's icon docks in it and its exit must remove it.
+                var tray = Process.Start(new ProcessStartInfo("trayer") { UseShellExecute = false });
+                Thread.Sleep(1000);
                 var watch = Stopwatch.StartNew();
-
-                using (var program = Bench.RunProgram(string.Empty))
+                try
                 {
-                    Assert.True(program.WaitForExit(60000));
-                    Assert.Equal(1, program.ExitCode);
+                    using (var program = Bench.RunProgram(string.Empty))
+                    {
+                        Assert.True(program.WaitForExit(60000));
+                        Assert.Equal(1, program.ExitCode);
+                    }
+                    Assert.True(watch.Elapsed >= TimeSpan.FromSeconds(5));
                 }
-                Assert.True(watch.Elapsed >= TimeSpan.FromSeconds(5));
+                finally
+                {
+                    tray.Kill();
+                    tray.WaitForExit();
+                }
             }
         }
 
