@@ -65,8 +65,8 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Setup
             _overwriteConfiguration = overwriteConfiguration;
             _readNameFromChamber = readNameFromChamber;
             _chamberName = chamberName.Trim(new[] { '\\' });
-            _measurePath = measurePath.Trim(new[] { '\\' });
-            _programPath = programPath.Trim(new[] { '\\' });
+            _measurePath = measurePath.TrimEnd(new[] { '\\' });
+            _programPath = programPath.TrimEnd(new[] { '\\' });
             IsRunning = false;
             ExitCode = -1;
             _optionalArguments = true;
@@ -245,7 +245,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Setup
                         UseShellExecute = false,
                         CreateNoWindow = true,
                         FileName = Path.Combine(_simpatiSystemPath, "SimDeviceConfigurationWriter.exe"),
-                        Arguments = _ipAddress + " 2049 " + _chamberIndex + " \"" + _simpatiInitPath + "\" " + optional
+                        Arguments = _ipAddress + " " + _port + " " + _chamberIndex + " \"" + _simpatiInitPath + "\" " + optional
                     }
                 };
                 try
@@ -319,6 +319,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Setup
                     // missing from the system path. ExitCode keeps its earlier value.
                     MessageBox.Show(Resources.MSG_ErrorLaunching + Resources.Combination + simDeviceConfigurationWriter.StartInfo.FileName + Resources.Combination + ex.Message, Resources.MSG_Error);
                 }
+                simDeviceConfigurationWriter.Dispose();
             }
             else
             {

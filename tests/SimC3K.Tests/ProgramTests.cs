@@ -64,6 +64,14 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 Assert.Equal(new[] { "chamber-b,2048,800-002,2," }, File.ReadAllLines(bench.InitFile("simc3k.a01")));
                 Assert.Equal("44444", bench.Value(2, "Type"));
                 Assert.Equal("2", bench.Value(2, "NumControllers"));
+                Assert.Equal("2048", bench.Value(2, "TCPIP_Port[0]"));
+
+                bench.Device("chamber-c", "800-003");
+                box = Bench.Answer("Simpac controller found");
+                Assert.Equal(0, await Bench.RunMain(@"#3#chamber-c#2048#O=FALSE#Lab C#\\lab\measure\#\\lab\programs\"));
+                await box;
+                // The leading backslashes stay; Mono's argument parsing makes the two of them one.
+                Assert.Matches(@"^\\{1,2}lab\\measure\\$", bench.Value(3, "ArchivePath"));
             }
         }
 
