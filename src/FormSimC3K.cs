@@ -331,8 +331,8 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
         }
 
         /// <summary>
-        /// Blocks without a timeout until the mutex is owned. Returns false only if the wait
-        /// throws.
+        /// Blocks without a timeout until the mutex is owned, also when it was abandoned. Returns
+        /// false only if the wait throws for another reason.
         /// </summary>
         private bool AttachMutex(Mutex mut)
         {
@@ -345,6 +345,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
             catch (Exception ex)
             {
                 Logger.Log(ex);
+                result = ex is AbandonedMutexException;
             }
             return result;
         }

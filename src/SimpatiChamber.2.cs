@@ -34,11 +34,10 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                         {
                             if (simpatiErrorTriggered)
                             {
-                                // This second read queries the same MsgActive item as the first
-                                // one, and its data is appended to the message text as the
-                                // controller-side part. That happens only while the alarm is
-                                // active.
-                                Return<string> simpatiMessage = SimPacInteraction.Rts.SendCommand($"READ HMI.MS[{msg.Value.ChamberIndex}].MsgActive");
+                                // The controller's own text of the message is appended to the
+                                // message text as the controller-side part. That happens only
+                                // while the alarm is active.
+                                Return<string> simpatiMessage = SimPacInteraction.Rts.SendCommand($"READ HMI.MS[{msg.Value.ChamberIndex}].Text");
                                 if (simpatiMessage.Successful)
                                 {
                                     // Message text has the form "base | controller text".
@@ -513,10 +512,11 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                 if (result.Successful)
                 {
                     // The .txt is deleted only after the .b01 delete reports success, because &&
-                    // stops at the first false. A slot that holds only a binary therefore ends up
-                    // reported as an error.
+                    // stops at the first false. A slot that holds only a binary has no .txt to
+                    // delete.
                     if (SimPacInteraction.FileTransfer.DeleteFile($"{SimPacFileToDeleteNoExt}.b01").Data &&
-                        SimPacInteraction.FileTransfer.DeleteFile($"{SimPacFileToDeleteNoExt}.txt").Data)
+                        (!SimPacInteraction.FileTransfer.FileExists($"{SimPacFileToDeleteNoExt}.txt", false).Data ||
+                         SimPacInteraction.FileTransfer.DeleteFile($"{SimPacFileToDeleteNoExt}.txt").Data))
                     {
                         Return<string> retProgControl = SimPacInteraction.Rts.SendCommand("READ HMI.Prog.Control");
                         if (retProgControl.Successful)

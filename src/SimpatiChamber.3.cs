@@ -174,20 +174,25 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
             {
                 if (!FtpCommunicationOk) return;
 
-                // Bias access is serialised by a mutex. Any exception thrown before
-                // DetachMutexOfBiasAccess skips the release.
+                // Bias access is serialised by a mutex, released also when the transfer throws.
                 if (AttachMutexOfBiasAccess())                                                      // Get mutex
                 {
-                    if (SimPacInteraction.FileTransfer.DirectoryExists(pathForBiasFile).Data)      // Files will only transfered if path exists
+                    try
                     {
-                        var filePath = PimpDirectorySeparator(pathForBiasFile, false) + "bias.txt";
+                        if (SimPacInteraction.FileTransfer.DirectoryExists(pathForBiasFile).Data)      // Files will only transfered if path exists
+                        {
+                            var filePath = PimpDirectorySeparator(pathForBiasFile, false) + "bias.txt";
 
-                        // The local source is the relative name "bias.txt", resolved against the
-                        // process working directory.
-                        SimPacInteraction.FileTransfer.UploadFile("bias.txt", filePath);
-                        Logger.Log(LogLevel.Info, "Written bias-File: " + filePath);
+                            // The local source is the relative name "bias.txt", resolved against the
+                            // process working directory.
+                            SimPacInteraction.FileTransfer.UploadFile("bias.txt", filePath);
+                            Logger.Log(LogLevel.Info, "Written bias-File: " + filePath);
+                        }
                     }
-                    DetachMutexOfBiasAccess();                                                      // Free mutex
+                    finally
+                    {
+                        DetachMutexOfBiasAccess();                                                  // Free mutex
+                    }
                 }
             }
             catch (Exception e)
@@ -301,11 +306,9 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                                         var index = (ushort)Convert.ToInt32(lstLine[0]);
                                         if (index > 0 && index < 121)
                                         {
-                                            // This reads lstLine[3], so a line with exactly three
-                                            // fields throws IndexOutOfRange here. The exception
-                                            // leaves through the outer catch and the rebuild
-                                            // returns a failure.
-                                            stExistingPrograms.Add(index, new[] { lstLine[1], lstLine[2], lstLine[3] });
+                                            // The fourth field, the program type, is optional; a
+                                            // line without it takes type 1 (TextNormal).
+                                            stExistingPrograms.Add(index, new[] { lstLine[1], lstLine[2], lstLine.Length > 3 ? lstLine[3] : "1" });
                                         }
                                     }
                                 }

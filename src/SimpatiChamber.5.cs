@@ -416,6 +416,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                                         {
                                             _tempCalc.SetHumRefType(mvId - 5100);
                                             _tempCalc.SetMvHum(1, _chamber.GetAnalogInputValue((ushort)(i + 1)));
+                                            _tempCalc.SetMvHumState(1, 1);
                                         }
                                     }
                                     // The trigger value comes from the output found during setup;

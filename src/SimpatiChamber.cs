@@ -343,9 +343,9 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
         #region Mutex
 
         /// <summary>
-        /// Blocks without a timeout until the named mutex is owned and returns true. Any exception,
-        /// including an abandoned mutex, is logged and returns false, so callers must not call
-        /// Detach after a false result.
+        /// Blocks without a timeout until the named mutex is owned and returns true; an abandoned
+        /// mutex is owned too, and is logged. Any other exception is logged and returns false, so
+        /// callers must not call Detach after a false result.
         /// </summary>
         private bool AttachMutex(ref Mutex mut)
         {
@@ -361,6 +361,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
             catch (Exception e)
             {
                 Logger.Log(e);
+                mutexAttached = e is AbandonedMutexException;
             }
 
             return mutexAttached;

@@ -225,9 +225,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
         {
             DateTime dateTime = DateTime.Now;
             TimeSpan timeSpan = dateTime - _last;
-            // TimeSpan.Seconds is only the 0..59 seconds part, not the total; a gap of 65 s gives
-            // 5 and does not pass a 10 s interval.
-            if (timeSpan.Seconds >= _intervallSeconds)
+            if (timeSpan.TotalSeconds >= _intervallSeconds)
             {
                 for (int i = 0; i < MaxTempValues; i++)
                 {

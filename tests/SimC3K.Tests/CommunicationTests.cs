@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 using Modes = ObriRa.DALNOLOR.Simpati.Driver.C3K.SimpatiChamber.CommunicationModes;
 
@@ -18,6 +19,8 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 File.WriteAllText(bench.DeviceFile("127.0.0.1", "pac3000/simprog_dummy"), string.Empty);
                 Directory.CreateDirectory(bench.DeviceFile("127.0.0.1", "pac3000/SimProg"));
                 File.WriteAllText(bench.DeviceFile("127.0.0.1", "pac3000/SimProg/programinfo.c01"), "Standard\n");
+                File.WriteAllText(bench.DeviceFile("127.0.0.1", "pac3000/SimProg/P005.txt"), "text");
+                File.WriteAllText(bench.DeviceFile("127.0.0.1", "pac3000/SimProg/proglist.l01"), "005,Warmup,100\r\n");
 
                 var chamber = bench.StartOnline();
 
@@ -27,7 +30,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 Assert.Contains("QualifiedHostName;", File.ReadAllText(bench.DeviceFile("127.0.0.1", "pac3000/SimpatiMaster")));
                 Assert.StartsWith("\"", bench.Variable("127.0.0.1", "HMI.ChbMode.DateTime"));
                 Assert.StartsWith("\"1.0", bench.Variable("127.0.0.1", "HMI.ChbInfo.SimC3KVer"));
-                Assert.True(File.Exists(bench.DeviceFile("127.0.0.1", "pac3000/SimProg/proglist.l01")));
+                Assert.Equal("005,Warmup,4,1\r\n", File.ReadAllText(bench.DeviceFile("127.0.0.1", "pac3000/SimProg/proglist.l01")));
                 Bench.WaitFor(() => File.Exists(bench.InitFile("proginfo.c01")), "proginfo downloaded");
                 Assert.Equal("Standard", File.ReadAllText(bench.InitFile("proginfo.c01")).Trim());
             }
@@ -46,7 +49,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 bench.Device("127.0.0.1", "800-001",
                     "HMI.CV[1].AV=23.5", "HMI.CV[1].SP=25", "HMI.CV[1].AV_ALL=-40", "HMI.CV[1].AV_ALH=180", "HMI.CV[1].AV_WLL=-30", "HMI.CV[1].AV_WLH=170",
                     "HMI.SV[1].SP=40", "HMI.MV[1].AV=21.7", "HMI.MV[1].AV_ALH=99", "HMI.CT[1].AV=1234", "HMI.CT[1].AV_ALH=5000",
-                    "HMI.DO[1].FeedBack=TRUE", "HMI.DI[1].InputVal=TRUE", "HMI.MS[1].MsgActive=TRUE", "Box.Temp=19.5", "Box.Limit=0",
+                    "HMI.DO[1].FeedBack=TRUE", "HMI.DI[1].InputVal=TRUE", "HMI.MS[1].MsgActive=TRUE", "HMI.MS[1].Text=\"Door is open\"", "Box.Temp=19.5", "Box.Limit=0",
                     "RefSrc_LastCal=15.03.2024", "DoorLocked=TRUE", "P_PFMode=0");
 
                 var chamber = bench.StartOnline();
@@ -68,7 +71,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 Assert.Equal("1", bench.Value(1, "DigitalOutput[2].Value"));
                 Assert.Equal("1", bench.Value(1, "DigitalInput[3].Value"));
                 Assert.Equal("True", bench.Value(1, "Error[1].Status"));
-                Assert.Equal("Door open | TRUE", bench.Value(1, "Error[1].Text"));
+                Assert.Equal("Door open | Door is open", bench.Value(1, "Error[1].Text"));
                 Assert.Equal(12.5, chamber.GetCpuLoad());
                 Assert.Equal("12.5", bench.Value(1, "CpuLoad"));
                 Assert.Equal(2, int.Parse(bench.Value(1, "OperatingState")) & 2);
@@ -107,10 +110,11 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 Directory.CreateDirectory(bench.DeviceFile("127.0.0.1", "pac3000/SimProg"));
                 File.WriteAllText(bench.DeviceFile("127.0.0.1", "pac3000/SimProg/P005.b01"), "binary");
                 File.WriteAllText(bench.DeviceFile("127.0.0.1", "pac3000/SimProg/P005.txt"), "text");
+                File.WriteAllText(bench.DeviceFile("127.0.0.1", "pac3000/SimProg/P006.b01"), "binary only");
                 bench.StartOnline();
 
-                File.WriteAllLines(bench.InitFile("queue.c01"), new[] { "CV;1;30,5", "SV;1;60", "DO;1;0", "DO;2;1", "QUIT", "DELPRG;5" });
-                Bench.WaitFor(() => bench.Report(1).Contains("Delete Program from Control?:On05To-Automatic_Program_005"), "program deleted");
+                File.WriteAllLines(bench.InitFile("queue.c01"), new[] { "CV;1;30,5", "SV;1;60", "DO;1;0", "DO;2;1", "QUIT", "DELPRG;5", "DELPRG;6" });
+                Bench.WaitFor(() => bench.Report(1).Contains("Delete Program from Control?:On06To-Automatic_Program_006"), "programs deleted");
 
                 Assert.Equal("30.5", bench.Variable("127.0.0.1", "HMI.CV[1].SP"));
                 Assert.Equal("60", bench.Variable("127.0.0.1", "HMI.SV[1].SP"));
@@ -119,6 +123,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 Assert.Equal("TRUE", bench.Variable("127.0.0.1", "HMI.MS_QuitAll"));
                 Assert.Equal("False", bench.Value(1, "ZpgPrg[5].Used"));
                 Assert.False(File.Exists(bench.DeviceFile("127.0.0.1", "pac3000/SimProg/P005.b01")));
+                Assert.Contains(";Delete Program from Control?:On06To-Automatic_Program_006", bench.Report(1));
             }
         }
 
@@ -248,13 +253,15 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
         {
             using (var bench = new Bench())
             {
-                bench.Chamber(1, "127.0.0.1", "800-001", "DigitalOutput[2].LName=AutoLinTab", "NumAnalogIns=2",
-                    "AnalogInput[2].Id=5001", "AnalogInput[2].Value=20");
+                bench.Chamber(1, "127.0.0.1", "800-001", "DigitalOutput[2].LName=AutoLinTab", "NumAnalogIns=3",
+                    "AnalogInput[2].Id=5001", "AnalogInput[2].Value=20", "AnalogInput[3].Id=5101", "AnalogInput[3].Value=55");
                 bench.Device("127.0.0.1", "800-001", "HMI.LT.MV_Status[1]=1", "HMI.DO[1].FeedBack=FALSE");
 
                 bench.StartOnline();
 
                 Bench.WaitFor(() => bench.Variable("127.0.0.1", "HMI.LT.MV_AV[1]") == "20", "temperature written");
+                Bench.WaitFor(() => bench.Variable("127.0.0.1", "HMI.LT.MV_AV_Hum") == "55", "humidity written");
+                Bench.WaitFor(() => bench.Variable("127.0.0.1", "HMI.LT.MV_StatusHum") == "1", "humidity active");
                 Assert.Equal("1234", bench.Value(1, "DigitalOutput[2].Id"));
                 Bench.WaitFor(() => bench.Variable("127.0.0.1", "HMI.LT.Set_Auto_Adj") == "FALSE", "first interval, adjustment last", 30);
                 Assert.Equal("2", bench.Variable("127.0.0.1", "HMI.LT.RefTemp"));
@@ -293,6 +300,10 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 bench.Chamber(1, "127.0.0.1", "800-001");
                 bench.Device("127.0.0.1", "800-001");
                 var chamber = bench.StartOnline();
+                var holder = new Thread(() => new Mutex(false, "SIMC3K_CHAMBER_ACCESS_01").WaitOne());
+                holder.Start();
+                holder.Join();
+                Assert.DoesNotContain("cannot access mutex", chamber.GetComment());
 
                 Directory.Move(Path.Combine(bench.Devices, "127.0.0.1"), Path.Combine(bench.Devices, "gone"));
 

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Reflection;
 using ObriRa.DALNOLOR.Lib.SimpacInteractions;
 using ObriRa.DALNOLOR.Simpati.Lib.Globals;
 using Xunit;
@@ -39,6 +41,23 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
 
                 Assert.Equal(0, sorter.GetNumCv());
                 Assert.Equal(1, sorter.GetCvIndex(1));
+            }
+        }
+
+        [Fact]
+        public void TempCalcRunsAfterAGapOfMoreThanAMinute()
+        {
+            using (var bench = new Bench())
+            {
+                bench.Device("127.0.0.1", "800-001", "HMI.LT.MV_Status[1]=1", "HMI.LT.MV_AV[1]=20");
+                var controller = new SimpacInteractions();
+                controller.Connect("127.0.0.1", ConnectCommands.Rts);
+                var calc = new TempCalc(controller, 10);
+                typeof(TempCalc).GetField("_last", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(calc, DateTime.Now.AddSeconds(-65));
+
+                calc.RunTempCalc(false);
+
+                Assert.Equal("2", bench.Variable("127.0.0.1", "HMI.LT.RefTemp"));
             }
         }
 
