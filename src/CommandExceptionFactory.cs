@@ -23,7 +23,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
             // gives an empty commandType.
             if (commandItems.Length != 0)
             {
-                commandType = commandItems[0].ToUpper();
+                commandType = commandItems[0].ToUpperInvariant();
             }
 
             if (commandItems.Length > 1)

@@ -60,6 +60,10 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                 {
                     return false;
                 }
+                finally
+                {
+                    key.Close();
+                }
             }
         }
 

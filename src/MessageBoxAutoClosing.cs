@@ -31,6 +31,8 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 
             // Show blocks until the box closes, so the timer must be started before this call.
             MessageBox.Show(message, titel, MessageBoxButtons.OK, icon, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+            // Keeps the timer alive while the box is open, and stops it once the box is closed.
+            _timeoutTimer?.Dispose();
         }
 
         public static void Show(string titel, string message, MessageBoxIcon icon, int timeout)

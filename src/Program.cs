@@ -127,8 +127,8 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 
                         // The culture name is taken from the untrimmed argument after its first 6
                         // characters, for example "-lang=de". An unknown culture throws and ends
-                        // in the generic error box. Any other argument resets the UI culture, so a
-                        // later argument overrides an earlier -lang.
+                        // in the generic error box. Without -lang the UI culture follows the
+                        // formatting culture.
                         if (arg.StartsWith("-lang"))
                         {
                             var culture = new CultureInfo(argument.Remove(0, 6));
@@ -140,7 +140,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                                 Thread.CurrentThread.CurrentCulture = culture;
                             }
                         }
-                        else
+                        else if (!Array.Exists(args, a => a.Trim().StartsWith("-lang")))
                         {
                             Thread.CurrentThread.CurrentUICulture = CultureInfo.CurrentCulture;
                         }

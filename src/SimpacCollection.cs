@@ -126,7 +126,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
         {
             // Returns true when the index is absent without writing the file. Otherwise it removes
             // the entry and returns the result of rewriting the file.
-            return (!(!_chamberList.ContainsKey(simpatiIndex) || _chamberList.Remove(simpatiIndex)) || WriteAddressList());
+            return !_chamberList.ContainsKey(simpatiIndex) || (_chamberList.Remove(simpatiIndex) && WriteAddressList());
         }
 
         /// <summary>

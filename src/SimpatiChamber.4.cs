@@ -260,13 +260,12 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 										// Expected format is : 2015-6-6-13-47-23
 										var date = DateTime.ParseExact(r2.Data, "yyyy-M-d-H-m-s", System.Globalization.CultureInfo.InvariantCulture);
 										// Same local-to-Unix conversion as in the running branch;
-										// a parse failure here is swallowed by the surrounding
-										// empty catch.
+										// a parse failure here is logged by the surrounding catch.
 										var starttime = Convert.ToUInt32((date.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Unspecified)).TotalSeconds);
 										_chamber.SetZpgTimeStart(starttime);
 									}
 								}
-								catch (Exception) { }
+								catch (Exception e) { Logging.Logger.Log(e); }
 							}
 
 							_chamber.WriteReportEntry(Resources.MSG_WaitForProgamStart + ConverTimeAndDateToLocalString(_chamber.GetZpgTimeStart()), 0);
