@@ -21,16 +21,16 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
             var fileName = "simc3k.a01";
             var setup = false;
             var scan = false;
-            var autoProgram = false;
-            var simMinNumber = 1;
-            var model = string.Empty;
-            // This is the default for simLastWrite. A positional "#" argument overrides it.
-            ushort simLastWrite = 0x0800;
-            var offlineMode = false;
-            var waitForStartSignalFromSimpati = false;
-            var connectToControlNet = false;
-            var disableNumericPolling = false;
-            string createCnSim = string.Empty, searchCnSimName = string.Empty, cnSortSimName = string.Empty;
+            var optionalArguments = false;
+            var chamberIndex = 1;
+            var ipAddress = string.Empty;
+            // This is the default port. A positional "#" argument overrides it.
+            ushort port = 2048;
+            var overwriteConfiguration = false;
+            var ignoreSerial = false;
+            var setSerialToChamberName = false;
+            var ignoreNumberOfProfilesAndMessages = false;
+            string chamberName = string.Empty, measurePath = string.Empty, programPath = string.Empty;
             
             //Mit EnableVisualStyles kann man einstellen, dass auf einem Betriebssystem das
             //eine eigene Formdarstellung hat (z.B. XP) die .Net-Formdarstellung benutzt wird.
@@ -51,19 +51,19 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 
                         if (arg.StartsWith("-IS"))
                         {
-                            waitForStartSignalFromSimpati = true;
+                            ignoreSerial = true;
                         }
 
                         if (arg.StartsWith("-CCN"))
                         {
-                            connectToControlNet = true;
+                            setSerialToChamberName = true;
                         }
 
                         // Because of the else-if chain, "-AddressList" and "-setup" are only
                         // tested when the argument does not start with "-INPM".
                         if (arg.StartsWith("-INPM"))
                         {
-                            disableNumericPolling = true;
+                            ignoreNumberOfProfilesAndMessages = true;
                         }
                         else if (arg.StartsWith("-AddressList"))
                         {
@@ -76,7 +76,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 
                         if (arg.StartsWith("-O"))
                         {
-                            offlineMode = true;
+                            overwriteConfiguration = true;
                         }
                         else if (arg.StartsWith("#"))
                         {
@@ -89,21 +89,21 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                             {
                                 try
                                 {
-                                    simMinNumber = Convert.ToInt32(argSplit[1]);
-                                    model = argSplit[2];
-                                    simLastWrite = Convert.ToUInt16(argSplit[3]);
-                                    // Offline mode is also switched on when the fourth value
+                                    chamberIndex = Convert.ToInt32(argSplit[1]);
+                                    ipAddress = argSplit[2];
+                                    port = Convert.ToUInt16(argSplit[3]);
+                                    // Overwriting is also switched on when the fourth value
                                     // contains either flag text.
-                                    if (argSplit[4].Contains("PFI=TRUE") || argSplit[4].Contains("O=TRUE")) offlineMode = true;
+                                    if (argSplit[4].Contains("PFI=TRUE") || argSplit[4].Contains("O=TRUE")) overwriteConfiguration = true;
                                     scan = true;
-                                    // The three extra values in the 8-part form switch scanning to
-                                    // the automatic-program constructor.
+                                    // The three extra values in the 8-part form switch the scan to
+                                    // the constructor with the optional arguments.
                                     if (argSplit.Length == 8)
                                     {
-                                        createCnSim = argSplit[5];
-                                        searchCnSimName = argSplit[6];
-                                        cnSortSimName = argSplit[7];
-                                        autoProgram = true;
+                                        chamberName = argSplit[5];
+                                        measurePath = argSplit[6];
+                                        programPath = argSplit[7];
+                                        optionalArguments = true;
                                     }
                                 }
                                 catch (Exception)
@@ -159,18 +159,18 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
             var exitCode = 1;
             if (setup)
             {
-                Application.Run(new FormSimSetupC3K(fileName, offlineMode));
+                Application.Run(new FormSimSetupC3K(fileName, overwriteConfiguration));
             }
             else if (scan)
             {
-                // The sixth argument is true exactly when createCnSim is empty.
-                var simpac = autoProgram ? new SimSetupC3K(fileName, simMinNumber, model, simLastWrite, offlineMode, createCnSim.Equals(string.Empty), createCnSim, searchCnSimName, cnSortSimName) : new SimSetupC3K(fileName, simMinNumber, model, simLastWrite, offlineMode);
-                simpac.StartScan();
-                exitCode = simpac.ExitCode;
+                // The name is read from the chamber exactly when none is given.
+                var simSetupC3K = optionalArguments ? new SimSetupC3K(fileName, chamberIndex, ipAddress, port, overwriteConfiguration, chamberName.Equals(string.Empty), chamberName, measurePath, programPath) : new SimSetupC3K(fileName, chamberIndex, ipAddress, port, overwriteConfiguration);
+                simSetupC3K.StartScan();
+                exitCode = simSetupC3K.ExitCode;
             }
             else
             {
-                Application.Run(new FormSimC3K(fileName, waitForStartSignalFromSimpati, connectToControlNet, disableNumericPolling));
+                Application.Run(new FormSimC3K(fileName, ignoreSerial, setSerialToChamberName, ignoreNumberOfProfilesAndMessages));
             }
 
             Environment.ExitCode = exitCode;
