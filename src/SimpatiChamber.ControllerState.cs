@@ -51,7 +51,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 				{
 					var opMode = _chamber.GetOperatingMode();
 					uint status = ConvUiString2Ui(rr.Data);
-					if ((status & 1) > 0)
+					if ((status & (uint)SimPac.Prog_Status.Running) > 0)
 					{
 						// Automatic program is active
 						_autoProgWasRunning = true;
@@ -208,12 +208,12 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 						}
 						// Bit 16 of the status marks waiting for start; once cleared while mode 32
 						// is set, the delayed start has taken place.
-						if (((status & 16) == 0) && ((opMode & 32) != 0))
+						if (((status & (uint)SimPac.Prog_Status.WaitingDelayedStart) == 0) && ((opMode & 32) != 0))
 						{
 							_chamber.DelOperatingMode(32);
 							_chamber.WriteReportEntry(Resources.MSG_ProgramStartAfter_WaitForStart + Resources.Colon + _chamber.GetZpgPrgName(), 0);
 						}
-						if (((status & 2) > 0) && ((opMode & 8) == 0))
+						if (((status & (uint)SimPac.Prog_Status.Pausing) > 0) && ((opMode & 8) == 0))
 						{
 							_chamber.SetOperatingMode(8);
 							if (_simpacIntern)
@@ -221,7 +221,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 								_chamber.WriteReportEntry(Resources.MSG_C3kPanel_ + Resources.MSG_AutoPause + Resources.Colon + _chamber.GetZpgPrgName(), 0);
 							}
 						}
-						if (((status & 2) == 0) && ((opMode & 8) > 0))
+						if (((status & (uint)SimPac.Prog_Status.Pausing) == 0) && ((opMode & 8) > 0))
 						{
 							_chamber.DelOperatingMode(8);
 							if (_simpacIntern)
@@ -233,15 +233,15 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 					else
 					{
 						// Automatic Program is not running
-						if (((status & 16) > 0) && ((opMode & 32) == 0))
+						if (((status & (uint)SimPac.Prog_Status.WaitingDelayedStart) > 0) && ((opMode & 32) == 0))
 						{
 							_chamber.DelOperatingMode(27);
 							_chamber.SetOperatingMode(36);
-							if ((status & 8) > 0)
+							if ((status & (uint)SimPac.Prog_Status.Finished) > 0)
 							{
 								// Clearing bit 8 via XOR only happens when it is set, so this
 								// write never sets the bit by accident.
-								SimPacInteraction.Rts.SendCommand(String.Format("WRITE HMI.Prog.Status {0}", status ^ 8));
+								SimPacInteraction.Rts.SendCommand(String.Format("WRITE HMI.Prog.Status {0}", status ^ (uint)SimPac.Prog_Status.Finished));
 							}
 							if (_simpacIntern)
 							{
@@ -290,7 +290,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 						}
 						// Finish is reported only on the first poll after a running program stops,
 						// because _autoProgWasRunning is cleared at the end of this branch.
-						if (_autoProgWasRunning && ((status & 8) != 0) && ((status & 16) == 0) && (0 != (opMode & 4)))
+						if (_autoProgWasRunning && ((status & (uint)SimPac.Prog_Status.Finished) != 0) && ((status & (uint)SimPac.Prog_Status.WaitingDelayedStart) == 0) && (0 != (opMode & 4)))
 						{
 							_chamber.DelOperatingMode(61);
 							_chamber.WriteReportEntry(Resources.MSG_AutoProgramFinished + Resources.Colon + _chamber.GetZpgPrgName(), 0);
@@ -404,7 +404,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 		/// </summary>
 		private void SetPowerFailConfig()
 		{
-			if ((_simPacOperatingMode & 8) > 0)
+			if ((_simPacOperatingMode & (int)SimPac.ChbMode_EnWriteAcs.Extern) > 0)
 			{
 				var simPacPFValue = _chamber.GetPowerFailureTime();
 				Int32 hmiPfMode;

@@ -377,7 +377,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                                 // uploaded; all other bits keep the value just read. A failed read
                                 // or parse skips this step silently, and the upload still counts
                                 // as successful.
-                                mode |= 0x0080;
+                                mode |= (uint)Prog_Control.RefreshProgName;
                                 SimPacInteraction.Rts.SendCommand($"WRITE HMI.Prog.Control {mode}");
                             }
                             catch
@@ -445,7 +445,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                             {
                                 // Parse OperatingModeSimpati //
                                 var mode = ConvUiString2Ui(rsRead.Data);
-                                mode |= 0x0080;
+                                mode |= (uint)Prog_Control.RefreshProgName;
                                 SimPacInteraction.Rts.SendCommand($"WRITE HMI.Prog.Control {mode}");
                             }
                             catch
@@ -689,7 +689,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
             // Bit 0x0008 of the operating mode decides whether automatic start, stop, pause and
             // continue requests are passed on to the controller. Without it, only the file
             // exchange runs and an AutoStart request is rejected with a message.
-            if ((_simPacOperatingMode & 0x0008) > 0)
+            if ((_simPacOperatingMode & (int)ChbMode_EnWriteAcs.Extern) > 0)
             {
                 // Optionen verarbeiten, die Controller und Simpati gemeinsam verarbeiten //
                 var optPidAPC = _chamber.GetZpgPrgMode();
@@ -715,13 +715,13 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                         }
                         if ((optPidAPC & 0x0020) > 0)                                   // AutoPause                PID-APC
                         {
-                            mode |= 0x0002;
+                            mode |= (uint)Prog_Control.Pause;
                             _chamber.WriteReportEntry(Resources.MSG_AutoPause + Resources.Colon + _chamber.GetZpgPrgName());
                             _chamber.DelZpgPrgMode(0x0020);
                         }
                         if ((optPidAPC & 0x0040) > 0)                                   // AutoContinue             PID-APC
                         {
-                            mode |= 0x0004;
+                            mode |= (uint)Prog_Control.Continue;
                             _chamber.WriteReportEntry(Resources.MSG_AutoContinue + Resources.Colon + _chamber.GetZpgPrgName());
                             _chamber.DelZpgPrgMode(0x0040);
                         }
@@ -730,7 +730,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                         // is cleared only after StartProgram below.
                         if ((optPidAPC & 0x0008) > 0)                                   // AutoStart                PID-APC
                         {
-                            mode |= 0x0001;
+                            mode |= (uint)Prog_Control.Start;
                         }
 
                         SimPacInteraction.Rts.SendCommand($"WRITE HMI.Prog.Control {mode}");

@@ -113,7 +113,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                 // catch, returning false.
                 _simPacOperatingMode = Convert.ToUInt16(ret.Data.Substring(3, 8), 16);
                 //Extern/Simpac
-                if ((_simPacOperatingMode & 8) > 0)
+                if ((_simPacOperatingMode & (int)SimPac.ChbMode_EnWriteAcs.Extern) > 0)
                 {
                     // Bit 3 (value 8) set means external/remote mode: the 0x8000 operating-mode
                     // flag is cleared on the chamber model.
@@ -169,7 +169,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
             {
                 // Only bit 0 of StartMode decides the running state; digital output 1 mirrors it
                 // so it stays consistent with the running operating state.
-                if ((ConvUiString2Ui(ret.Data) & Convert.ToUInt32(1)) > 0)
+                if ((ConvUiString2Ui(ret.Data) & (uint)SimPac.ChbMode_StartMode.Started) > 0)
                 {
                     _chamber.SetDigitalOutputValue(1, 1);
                     _chamber.SetOperatingState(2 /*running*/);

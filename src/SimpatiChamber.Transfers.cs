@@ -350,7 +350,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                         // Bit 128 of HMI.Prog.Control is set and all other bits are kept, using a
                         // read-modify-write. Any failure to parse or write is ignored, and the
                         // success report still follows.
-                        prgControl = prgControl | 128;
+                        prgControl = prgControl | (uint)SimPac.Prog_Control.RefreshProgName;
                         SimPacInteraction.Rts.SendCommand($"WRITE HMI.Prog.Control {prgControl}");
                     }
                     catch
@@ -524,7 +524,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                             try
                             {
                                 uint prgControl = ConvUiString2Ui(retProgControl.Data);
-                                prgControl = prgControl | 128;
+                                prgControl = prgControl | (uint)SimPac.Prog_Control.RefreshProgName;
                                 SimPacInteraction.Rts.SendCommand($"WRITE HMI.Prog.Control {prgControl}");
                             }
                             catch

@@ -512,7 +512,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
             {
                 // Bit 0x0008 of the operating mode gates the name sync; with the bit clear nothing
                 // is read or written, only the timestamp above is refreshed.
-                if ((_simPacOperatingMode & 0x0008/*RISC_COM_13 i.g. RISC_COM_SIMPAC */) > 0)
+                if ((_simPacOperatingMode & (int)SimPac.ChbMode_EnWriteAcs.Extern) > 0)
                 {
                     var chamberName = SimPacInteraction.Rts.SendCommand("READ HMI.ChbInfo.Name");
                     // Any difference, including case, triggers a write of the Simpati name to the
