@@ -48,8 +48,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
         {
             get
             {
-                var key = Registry.LocalMachine;
-                key = key.OpenSubKey("SOFTWARE\\simpati\\ElfuhrElf");
+                var key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\simpati\\ElfuhrElf");
                 if (key == null) return false;
                 try
                 {

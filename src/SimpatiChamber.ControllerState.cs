@@ -117,9 +117,8 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 						var r8 = SimPacInteraction.Rts.SendCommand("READ HMI.Prog.LeadTime");
 						if (r8.Successful)
 						{
-							// The lead time read is converted but not stored; the forerun time is
-							// always written as 0 while a program runs.
-							var helper = ConvDecimalSep(r8.Data);
+							// The lead time read is not stored; the forerun time is always written
+							// as 0 while a program runs.
 							_chamber.SetZpgForerunTime(0);
 						}
 

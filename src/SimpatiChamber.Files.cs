@@ -419,7 +419,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                             ms.Write(i.ToString("#000") +
                                      "," + _chamber.GetZpgPrgListName(i) +
                                      "," + _chamber.GetZpgPrgListSteps(i).ToString() +
-                                     "," + ((int) _programTypeList[i - 1]).ToString("D") + "\r\n");
+                                     "," + _programTypeList[i - 1].ToString("D") + "\r\n");
                         }
                     ms.Flush();
 
@@ -672,8 +672,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
             if (!FtpCommunicationOk) return new Return<MemoryStream>(false, "Error on FTP-Communication");
             try
             {
-                var rs = SimPacInteraction.FileTransfer.DownloadMemoryStream(sourceFileName);
-                return rs;
+                return SimPacInteraction.FileTransfer.DownloadMemoryStream(sourceFileName);
             }
             catch (Exception e)
             {

@@ -604,7 +604,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                                             ? 0
                                             : ret.StartsWith("16#")
                                                 ? Convert.ToUInt32(ret.Substring(3), 16)
-                                                : (double) Convert.ToDouble(ret);
+                                                : Convert.ToDouble(ret);
                                     _chamber.SetAnalogInputValue(anIndexOfMvId1000, val);
                                     _mvId1000List[anIndexOfMvId1000].ResponseErrorWasLogged = false;
                                 }
@@ -704,9 +704,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                                         " | Value: " + value + " | Type: " + readHmiTyp);
                                 else
                                 {
-                                    var errorcount = _mvId1001List[anID].ErrorCounter;
-                                    errorcount++;
-                                    _mvId1001List[anID].ErrorCounter = errorcount;
+                                    _mvId1001List[anID].ErrorCounter++;
                                     if (!_mvId1001List[anID].ResponseErrorWasLogged)
                                     {
                                         Logger.Log(LogLevel.Error,
@@ -732,9 +730,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                                 }
                                 else
                                 {
-                                    var errorcount = _mvId1001List[(ushort) (i + 1)].ErrorCounter;
-                                    errorcount++;
-                                    _mvId1001List[(ushort) (i + 1)].ErrorCounter = errorcount;
+                                    _mvId1001List[anID].ErrorCounter++;
                                     if (!_mvId1001List[anID].ResponseErrorWasLogged)
                                     {
                                         Logger.Log(LogLevel.Error,

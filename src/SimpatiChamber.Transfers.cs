@@ -272,7 +272,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                         // name. It is uploaded as the slot's ".b01" file whatever the local NN
                         // suffix is, and it is deleted afterwards whether or not the upload
                         // worked.
-                        if (TableProgConverter.ConvertTextToBFile((int)SimpatiIndex, xvarFilePath, sourcefolder, prgNameNoExtension, _folderForTemp, prgNameNoExtension, convertTextToBFileLog))
+                        if (TableProgConverter.ConvertTextToBFile(SimpatiIndex, xvarFilePath, sourcefolder, prgNameNoExtension, _folderForTemp, prgNameNoExtension, convertTextToBFileLog))
                         {
                             string localFileOfSimProgTransfer = $@"{_folderForTemp}{prgNameNoExtension}.b{SimpatiIndex:#00}";
                             success = DoUploadFile(localFileOfSimProgTransfer, $"{SimPacDestFileNameNoExt}.b01");

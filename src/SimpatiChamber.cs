@@ -171,7 +171,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                     SetComment(Resources.MSG_EstablishingCommunication);
                     // Interface and host settings are applied to slot 0, which is the slot the
                     // IpAddressOrHostname and Port getters read back.
-                    _chamber.SetComInterface((ushort)1, 0); // 1 = COM_TYPE_TCPIP
+                    _chamber.SetComInterface(1, 0); // 1 = COM_TYPE_TCPIP
                     _chamber.SetTCPIP_Host(_ipAddressOrHostnameConfiguration, 0);
                     _chamber.SetTCPIP_Port(_portConfiguration, 0);
                     _chamber.SetOrderNo(_serialNumberConfiguration);
