@@ -33,26 +33,26 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
     /// Adds a data payload to the result; Message stays null with the (success, data) constructor,
     /// and Data stays default with the (success, message) one.
     /// </summary>
-    public class Return<TYpeValue> : Return
+    public class Return<TValue> : Return
     {
         public Return(bool bSuccessful, string sMessage)
             : base(bSuccessful, sMessage)
         {
         }
 
-        public Return(bool bSuccessful, TYpeValue vtData)
+        public Return(bool bSuccessful, TValue vtData)
             : base(bSuccessful)
         {
             Data = vtData;
         }
 
-        public Return(bool bSuccessful, string sMessage, TYpeValue vtData)
+        public Return(bool bSuccessful, string sMessage, TValue vtData)
             : base(bSuccessful, sMessage)
         {
             Data = vtData;
         }
 
-        public TYpeValue Data
+        public TValue Data
         {
             get;
             private set;

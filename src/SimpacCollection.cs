@@ -106,7 +106,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
         /// </summary>
         /// <param name="serialNumber"></param>
         /// <returns></returns>
-        public bool RemoveEntryWithSeraialNumber(string serialNumber)
+        public bool RemoveEntryWithSerialNumber(string serialNumber)
         {
             foreach (var item in _chamberList.Where(keyValuePair => keyValuePair.Value.SerialNumberSimpati == serialNumber))
             {

@@ -33,18 +33,18 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 
         private class Message
         {
-            public Message(ushort chamberIndex, ushort simpatiIndex, ushort id, bool addCnfigured)
+            public Message(ushort chamberIndex, ushort simpatiIndex, ushort id, bool addConfigured)
             {
                 ChamberIndex = chamberIndex;
                 SimpatiIndex = simpatiIndex;
                 Id = id;
-                AddCnfigured = addCnfigured;
+                AddConfigured = addConfigured;
             }
 
             public ushort ChamberIndex { get; }
             public ushort SimpatiIndex { get; }
             public ushort Id { get; }
-            public bool AddCnfigured { get; }
+            public bool AddConfigured { get; }
             public string AddText { get; set; }
         }
 
@@ -147,9 +147,9 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                             // failure branch.
                             if (now - dtLastFailedCom > timespan5s || (now - dtLastFailedCom).TotalSeconds < 0d)
                             {
-                                if (SimPacInteraction == null || !IsCommuicationOk || CommunicationMode != CommunicationModes.SimpacComSuccessfully)
+                                if (SimPacInteraction == null || !IsCommunicationOk || CommunicationMode != CommunicationModes.SimpacComSuccessfully)
                                 {
-                                    if (ComunicationsStartOrRestart())
+                                    if (CommunicationStartOrRestart())
                                     {
                                         var simServVersionResult = GetSimServVersion();
                                         // If the version query fails right after connecting, the
@@ -333,9 +333,9 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                                 if (CheckWriteAccessAndSetOperatingMode())
                                 {
                                     EvaluateQueue();
-                                    ZpgPrgramModeSimpatiToControl();
+                                    ZpgProgramModeSimpatiToControl();
                                     CheckChamberIsRunning();
-                                    PrgramModeControlToSimpati();
+                                    ProgramModeControlToSimpati();
 
                                     ReadCVs();
                                     ReadSVs();
@@ -425,16 +425,16 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                                 }
 
                                 //watch dog driver
-                                Return<string> returnHmiVersion = SimPacInteraction.Rts.SendCommand("READ HMI.ChbMode.SimDrvAlive");
-                                if (returnHmiVersion.Successful)
+                                Return<string> simDrvAlive = SimPacInteraction.Rts.SendCommand("READ HMI.ChbMode.SimDrvAlive");
+                                if (simDrvAlive.Successful)
                                 {
                                     // Convert.ToBoolean on the returned text accepts only
                                     // "True"/"False" (any case); any other text throws and falls
                                     // into the catch below.
-                                    SimPacInteraction.Rts.SendCommand($"WRITE HMI.ChbMode.SimDrvAlive {!Convert.ToBoolean(returnHmiVersion.Data)}");  //toggle value between true and false
+                                    SimPacInteraction.Rts.SendCommand($"WRITE HMI.ChbMode.SimDrvAlive {!Convert.ToBoolean(simDrvAlive.Data)}");  //toggle value between true and false
                                 }
 
-                                if (!IsCommuicationOk && CommunicationMode != CommunicationModes.Disabled)
+                                if (!IsCommunicationOk && CommunicationMode != CommunicationModes.Disabled)
                                 {
                                     CommunicationMode = SimpatiChamber.CommunicationModes.SimpacComFailed;
                                     Logger.Log(LogLevel.Warning, "Communication-lost in communication-thread for " + _ipAddressOrHostnameConfiguration);

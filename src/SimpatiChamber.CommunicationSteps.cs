@@ -221,7 +221,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 
         private void SyncTimeAndDate()
         {
-            var now = ConverTimeAndDateToLocalString(Convert.ToUInt32((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds));
+            var now = ConvertTimeAndDateToLocalString(Convert.ToUInt32((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds));
             var result = SimPacInteraction.Rts.SendCommand("WRITE HMI.ChbMode.DateTime \"" + now + "\"");
             var msg = Resources.MSG_SimpacSyncTimeAndDate + Resources.Colon + now + Resources.Combination +
                       (result.Successful ? Resources.MSG_Successful : Resources.MSG_Failed);
@@ -309,7 +309,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
         }
 
         /// <summary>Unix seconds as the controller's local time text, e.g. 2015-6-6-13-47-23.</summary>
-        private static string ConverTimeAndDateToLocalString(uint unixTime)
+        private static string ConvertTimeAndDateToLocalString(uint unixTime)
         {
             return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(unixTime).ToLocalTime()
                 .ToString("yyyy-M-d-H-m-s", CultureInfo.InvariantCulture);

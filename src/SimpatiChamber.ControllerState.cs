@@ -26,7 +26,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 			SendCommandOrThrow("WRITE HMI.Prog.ProfileCycles " + Convert.ToString(_chamber.GetZpgTotalLoops(0)), Resources.MSG_AutoStart);
 
 			SendCommandOrThrow("WRITE HMI.Prog.StartTime \"" +
-								  ConverTimeAndDateToLocalString(_chamber.GetZpgTimeStart()) +
+								  ConvertTimeAndDateToLocalString(_chamber.GetZpgTimeStart()) +
 								  "\"", Resources.MSG_AutoStart);
 			// Forerun time and step are reset after being sent so a later start does not reuse
 			// them.
@@ -42,7 +42,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 
 		}
 
-		private void PrgramModeControlToSimpati()
+		private void ProgramModeControlToSimpati()
 		{
 			var rr = SimPacInteraction.Rts.SendCommand("READ HMI.Prog.Status");
 			if (rr.Successful)
@@ -267,7 +267,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 								catch (Exception e) { Logging.Logger.Log(e); }
 							}
 
-							_chamber.WriteReportEntry(Resources.MSG_WaitForProgamStart + ConverTimeAndDateToLocalString(_chamber.GetZpgTimeStart()), 0);
+							_chamber.WriteReportEntry(Resources.MSG_WaitForProgamStart + ConvertTimeAndDateToLocalString(_chamber.GetZpgTimeStart()), 0);
 						}
 						if ((status == 0) && (0 != (opMode & 4)))
 						{
@@ -315,7 +315,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 		/// Start or restart the communication
 		/// </summary>
 		/// <returns>True if communication ok.</returns>
-		private bool ComunicationsStartOrRestart()
+		private bool CommunicationStartOrRestart()
 		{
 			try
 			{
@@ -325,7 +325,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 					// the previous one.
 					SimPacInteraction = new SimpacInteractions();
 
-					if (IsCommuicationOk)
+					if (IsCommunicationOk)
 					{
 						SetComment(Resources.MSG_CommunicationStart + Resources.Colon +
 								   DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"));

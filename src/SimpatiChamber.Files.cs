@@ -683,7 +683,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 
         #endregion
 
-        private void ZpgPrgramModeSimpatiToControl()
+        private void ZpgProgramModeSimpatiToControl()
         {
             // Bit 0x0008 of the operating mode decides whether automatic start, stop, pause and
             // continue requests are passed on to the controller. Without it, only the file

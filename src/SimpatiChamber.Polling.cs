@@ -21,10 +21,10 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
             {
                 for (var i = 0; i < _addVarList.Count; i++)
                 {
-                    var var = (AddvarsVariable) _addVarList[i];
-                    _index = var.Index;
-                    var variableName = var.Name;
-                    var type = var.Type;
+                    var addVar = (AddvarsVariable) _addVarList[i];
+                    _index = addVar.Index;
+                    var variableName = addVar.Name;
+                    var type = addVar.Type;
 
                     try
                     {
@@ -84,8 +84,8 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                             {
                                 // "16#" prefixes a base-16 literal; the three-character prefix is
                                 // cut off before parsing, so "16#FF" stores 255.
-                                var anzahl = Convert.ToUInt32(returnV.Data.Substring(3), 16);
-                                _chamber.SetAnalogInputValue((ushort) _index, anzahl);
+                                var value = Convert.ToUInt32(returnV.Data.Substring(3), 16);
+                                _chamber.SetAnalogInputValue((ushort) _index, value);
                             }
                         }
                     }
@@ -655,67 +655,67 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                     lock (SyncRoot)
                     {
                         _mvId1001Counter++;
-                        ushort anID = (ushort) (i + 1);
+                        ushort anIndexOfMvId1001 = (ushort) (i + 1);
 
-                        var aLName = _chamber.GetAnalogInputLName(anID).Trim();
-                        double value = _chamber.GetAnalogInputValue(anID);
-                        if (!_mvId1001List.ContainsKey(anID))
+                        var aLName = _chamber.GetAnalogInputLName(anIndexOfMvId1001).Trim();
+                        double value = _chamber.GetAnalogInputValue(anIndexOfMvId1001);
+                        if (!_mvId1001List.ContainsKey(anIndexOfMvId1001))
                         {
-                            _mvId1001List.Add(anID, new HmiProfile(aLName));
+                            _mvId1001List.Add(anIndexOfMvId1001, new HmiProfile(aLName));
                         }
 
                         // Same retry gate as for id 1000, except lock errors require more than
                         // three failures here.
-                        if (_mvId1001List[anID].ErrorCounter == 0 ||
-                            _mvId1001List[anID].ErrorCounter > 0 &&
-                            (_mvId1001List[anID].HmiResponseType
+                        if (_mvId1001List[anIndexOfMvId1001].ErrorCounter == 0 ||
+                            _mvId1001List[anIndexOfMvId1001].ErrorCounter > 0 &&
+                            (_mvId1001List[anIndexOfMvId1001].HmiResponseType
                                 .Equals(HmiResponseType.ErrorArray) ||
-                             _mvId1001List[anID].HmiResponseType
+                             _mvId1001List[anIndexOfMvId1001].HmiResponseType
                                  .Equals(HmiResponseType.ErrorBecauseLocked) &&
-                             _mvId1001List[anID].ErrorCounter > 3 &&
-                             _mvId1001List[anID].Name.Equals(aLName)))
+                             _mvId1001List[anIndexOfMvId1001].ErrorCounter > 3 &&
+                             _mvId1001List[anIndexOfMvId1001].Name.Equals(aLName)))
                         {
-                            if (!_mvId1001List[anID].Name.Equals(aLName))
+                            if (!_mvId1001List[anIndexOfMvId1001].Name.Equals(aLName))
                             {
                                 Logger.Log(LogLevel.Info,
                                     $"ReadMvId1001-VariableName was changed! Name: {aLName}");
-                                _mvId1001List[anID].Name = aLName;
+                                _mvId1001List[anIndexOfMvId1001].Name = aLName;
                                 // Resetting Typ to -1 forces the HMI type to be looked up again
                                 // for the new name before any write.
-                                _mvId1001List[anID].Typ = (HmiVariableTypeName) (-1);
-                                _mvId1001List[anID].HmiResponseType = (HmiResponseType) (-1);
-                                _mvId1001List[anID].ResponseMessage = string.Empty;
-                                _mvId1001List[anID].ErrorCounter = 0;
-                                _mvId1001List[anID].ResponseErrorWasLogged = false;
+                                _mvId1001List[anIndexOfMvId1001].Typ = (HmiVariableTypeName) (-1);
+                                _mvId1001List[anIndexOfMvId1001].HmiResponseType = (HmiResponseType) (-1);
+                                _mvId1001List[anIndexOfMvId1001].ResponseMessage = string.Empty;
+                                _mvId1001List[anIndexOfMvId1001].ErrorCounter = 0;
+                                _mvId1001List[anIndexOfMvId1001].ResponseErrorWasLogged = false;
                             }
 
                             // Writing happens only after the variable's HMI type is known; a
                             // failed type lookup leaves Typ at -1 so the write is skipped and the
                             // lookup retried next pass.
-                            if (_mvId1001List[anID].Typ.Equals((HmiVariableTypeName) (-1)))
+                            if (_mvId1001List[anIndexOfMvId1001].Typ.Equals((HmiVariableTypeName) (-1)))
                             {
                                 var returnV = SimPacInteraction.Rts.ReadHmiType(aLName, out readHmiTyp);
-                                _mvId1001List[anID].Typ = readHmiTyp;
-                                _mvId1001List[anID].HmiResponseType = returnV.Data;
-                                _mvId1001List[anID].ResponseMessage = returnV.Message;
+                                _mvId1001List[anIndexOfMvId1001].Typ = readHmiTyp;
+                                _mvId1001List[anIndexOfMvId1001].HmiResponseType = returnV.Data;
+                                _mvId1001List[anIndexOfMvId1001].ResponseMessage = returnV.Message;
                                 if (returnV.Successful)
                                     Logger.Log(LogLevel.Debug,
                                         "Successful: WriteMvId1001-ReadHmiType Name: " + aLName +
                                         " | Value: " + value + " | Type: " + readHmiTyp);
                                 else
                                 {
-                                    _mvId1001List[anID].ErrorCounter++;
-                                    if (!_mvId1001List[anID].ResponseErrorWasLogged)
+                                    _mvId1001List[anIndexOfMvId1001].ErrorCounter++;
+                                    if (!_mvId1001List[anIndexOfMvId1001].ResponseErrorWasLogged)
                                     {
                                         Logger.Log(LogLevel.Error,
                                             "WriteMvId1001-ReadHmiType Name: " + aLName + " | Value: " + value +
                                             " | Type: " + readHmiTyp + " | Message: " + returnV.Message);
-                                        _mvId1001List[anID].ResponseErrorWasLogged = true;
+                                        _mvId1001List[anIndexOfMvId1001].ResponseErrorWasLogged = true;
                                     }
                                 }
                             }
 
-                            if (!_mvId1001List[anID].Typ.Equals((HmiVariableTypeName) (-1)))
+                            if (!_mvId1001List[anIndexOfMvId1001].Typ.Equals((HmiVariableTypeName) (-1)))
                             {
                                 // The WRITE command carries the variable's name and the value text,
                                 // formatted from the double with the current culture.
@@ -725,23 +725,23 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                                 {
                                     // A successful write clears the error count and logging flag
                                     // so the next failure is logged again.
-                                    _mvId1001List[anID].ErrorCounter = 0;
-                                    _mvId1001List[anID].ResponseErrorWasLogged = false;
+                                    _mvId1001List[anIndexOfMvId1001].ErrorCounter = 0;
+                                    _mvId1001List[anIndexOfMvId1001].ResponseErrorWasLogged = false;
                                 }
                                 else
                                 {
-                                    _mvId1001List[anID].ErrorCounter++;
-                                    if (!_mvId1001List[anID].ResponseErrorWasLogged)
+                                    _mvId1001List[anIndexOfMvId1001].ErrorCounter++;
+                                    if (!_mvId1001List[anIndexOfMvId1001].ResponseErrorWasLogged)
                                     {
                                         Logger.Log(LogLevel.Error,
                                             "WriteMvId1001 Name: " + aLName + " | Value: " + value + " | Type: " +
-                                            _mvId1001List[anID].Typ + " | Message: " + returnV.Message);
-                                        _mvId1001List[anID].ResponseErrorWasLogged = true;
+                                            _mvId1001List[anIndexOfMvId1001].Typ + " | Message: " + returnV.Message);
+                                        _mvId1001List[anIndexOfMvId1001].ResponseErrorWasLogged = true;
                                     }
                                 }
 
-                                _mvId1001List[anID].HmiResponseType = returnV.Data;
-                                _mvId1001List[anID].ResponseMessage = returnV.Message;
+                                _mvId1001List[anIndexOfMvId1001].HmiResponseType = returnV.Data;
+                                _mvId1001List[anIndexOfMvId1001].ResponseMessage = returnV.Message;
                             }
                         }
                     }

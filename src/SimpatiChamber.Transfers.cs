@@ -30,7 +30,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 
                     if (simpatiErrorTriggered != _chamber.GetErrorStatusById(msg.Key))
                     {
-                        if (msg.Value.AddCnfigured)
+                        if (msg.Value.AddConfigured)
                         {
                             if (simpatiErrorTriggered)
                             {
@@ -56,7 +56,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                                 _chamber.SetMSG_TextById(msg.Key, val);
                             }
                         }
-                        // The status is written after the text update, even when AddCnfigured is
+                        // The status is written after the text update, even when AddConfigured is
                         // false. Without this line the comparison above would stay unequal and the
                         // text would be rewritten on every poll.
                         _chamber.SetErrorStatusById(msg.Key, simpatiErrorTriggered);
@@ -564,21 +564,21 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
 
             try
             {
-                IList<string> tansferFileList = SimPacInteraction.FileTransfer.GetDirectoryList(sourcePath, ".h").Data;
-                if (tansferFileList == null || tansferFileList.Count < 1)
+                IList<string> transferFileList = SimPacInteraction.FileTransfer.GetDirectoryList(sourcePath, ".h").Data;
+                if (transferFileList == null || transferFileList.Count < 1)
                     Logger.Log(LogLevel.Write, "No files for transfer found!");
                 else
                 {
                     // Today's file may still be in use on the controller, so it is left out. It is
                     // removed from the list, and the loop skips it as well in case the date
                     // changes while the loop runs.
-                    string lastOpenedFerrFile = $"{DateTime.Now:yyyy-MM-dd}.h";
-                    tansferFileList.Remove(lastOpenedFerrFile);
-                    Logger.Log(LogLevel.Write, "Found files for transfer: " + tansferFileList.Count);
+                    string lastOpenedFile = $"{DateTime.Now:yyyy-MM-dd}.h";
+                    transferFileList.Remove(lastOpenedFile);
+                    Logger.Log(LogLevel.Write, "Found files for transfer: " + transferFileList.Count);
                     if (!Directory.Exists(_folderForTemp))
                         Directory.CreateDirectory(_folderForTemp);
                     int i = 0;
-                    foreach (string file in tansferFileList)
+                    foreach (string file in transferFileList)
                     {
                         string localFile = Path.GetFileNameWithoutExtension(file);
                         string today = $"{DateTime.Now:yyyy-MM-dd}";
@@ -587,8 +587,8 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                             // The counter shown to the user only advances for files that are
                             // attempted, so the numbers stay in line with the list count after
                             // today's file is removed.
-                            SetComment(Resources.MSG_SyncingFile + (i + 1) + Resources.Slash + tansferFileList.Count);
-                            Logger.Log(LogLevel.Write, "Syncing file: " + (i + 1) + " / " + tansferFileList.Count);
+                            SetComment(Resources.MSG_SyncingFile + (i + 1) + Resources.Slash + transferFileList.Count);
+                            Logger.Log(LogLevel.Write, "Syncing file: " + (i + 1) + " / " + transferFileList.Count);
                             try { File.Delete($@"{_folderForTemp}{localFile}.h"); }
                             catch (Exception e)
                             {

@@ -294,7 +294,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
             }
         }
 
-        private bool IsCommuicationOk => FtpCommunicationOk && RtsCommunicationOk;
+        private bool IsCommunicationOk => FtpCommunicationOk && RtsCommunicationOk;
 
         public bool FtpCommunicationOk => SimPacInteraction?.FileTransfer?.IsConnected == true;
 
@@ -524,17 +524,17 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K
                         Logger.Log(LogLevel.Debug, "Change Chamber-Name on chamber!");
                         // The name is sent inside double quotes without escaping, so a name
                         // containing a quote produces a malformed command.
-                        var chamberName2 =
+                        var written =
                             SimPacInteraction.Rts.SendCommand("WRITE HMI.ChbInfo.Name \"" + ChamberName + "\"");
 
-                        if (chamberName2.Successful)
+                        if (written.Successful)
                         {
                             Logger.Log(LogLevel.Info, "Chamber-Name was changed on chamber to: " + ChamberName);
                         }
                         else
                         {
                             Logger.Log(LogLevel.Error,
-                                "Change Chamber-Name on chamber. Message: " + chamberName2.Message);
+                                "Change Chamber-Name on chamber. Message: " + written.Message);
                         }
                     }
                 }

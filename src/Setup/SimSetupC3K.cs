@@ -139,7 +139,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Setup
                                 var serialNumberAlreadyUsed = MessageBox.Show(Resources.MSG_SerialNumberAlreadyInUse + Resources.Combination + readSerialNumber.Data + Resources.NewLine + Resources.NewLine + Resources.MSG_DoYouWantToRemoveEntry, Resources.MSG_Question, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
                                 if (serialNumberAlreadyUsed.Equals(DialogResult.Yes))
                                 {
-                                    if (!_chamberList.RemoveEntryWithSeraialNumber(_serialNumber))
+                                    if (!_chamberList.RemoveEntryWithSerialNumber(_serialNumber))
                                     {
                                         return;
                                     }

@@ -84,7 +84,7 @@ namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
                 Assert.True(list.IsIpAddressExists("10.0.0.2"));
                 Assert.Equal("10.0.0.2", list.GetIpAddress("800-002"));
 
-                Assert.True(list.RemoveEntryWithSeraialNumber("800-001"));
+                Assert.True(list.RemoveEntryWithSerialNumber("800-001"));
                 Assert.Equal(new[] { "10.0.0.2,2048,800-002,2,extra.txt" }, File.ReadAllLines(file));
                 Assert.Single(Directory.GetFiles(Path.GetDirectoryName(file), "simc3k.a01_*.bak"));
 
