@@ -6,7 +6,7 @@ using Modes = ObriRa.DALNOLOR.Simpati.Driver.C3K.SimpatiChamber.CommunicationMod
 
 namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
 {
-    /// <summary>Each chamber's communication (jobs 3 to 11) through the address list and StartCommunication.</summary>
+    /// <summary>Each chamber's communication through the address list and StartCommunication.</summary>
     public class CommunicationTests
     {
         [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
 {
-    /// <summary>Operator messages (job 14): ShowMessage through MessageBoxAutoClosing.</summary>
+    /// <summary>Operator messages: ShowMessage through MessageBoxAutoClosing.</summary>
     public class MessageTests
     {
         [Theory]

@@ -11,7 +11,7 @@ using Modes = ObriRa.DALNOLOR.Simpati.Driver.C3K.SimpatiChamber.CommunicationMod
 
 namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
 {
-    /// <summary>The monitoring window (jobs 2 and 11 to 13), started through Main.</summary>
+    /// <summary>The monitoring window, started through Main.</summary>
     public class MonitorWindowTests
     {
         private static string Cell(DataGridView grid, int row, int column) =>

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
 {
-    /// <summary>The start's options (job 1) and the scan from the command line (job 16), through Main.</summary>
+    /// <summary>The start's options and the scan from the command line, through Main.</summary>
     public class ProgramTests
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
 {
-    /// <summary>The rules that the jobs rest on: HMI index packing, command errors, the address list.</summary>
+    /// <summary>The rules that the driver rests on: HMI index packing, command errors, the address list.</summary>
     public class RuleTests
     {
         [Fact]

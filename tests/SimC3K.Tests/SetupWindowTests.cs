@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ObriRa.DALNOLOR.Simpati.Driver.C3K.Tests
 {
-    /// <summary>The setup window (job 15) and its Search, which runs the scan (job 16).</summary>
+    /// <summary>The setup window and its Search, which runs the scan.</summary>
     public class SetupWindowTests
     {
         private static T Control<T>(Form form, string name) => (T)Bench.Field(form, name);
